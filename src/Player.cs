@@ -571,16 +571,16 @@ namespace NMille
 			switch (card.CardType)
 			{
 				case CardType.DrivingAce:
-					safetyArea[0] = (counter ? SafetyCardStatusType.Counter : SafetyCardStatusType.NoCounter);
+					safetyArea[0] = (counter ? SafetyCardStatusType.CounterUsed : SafetyCardStatusType.NomalUsed);
 					break;
 				case CardType.ExtraTank:
-					safetyArea[1] = (counter ? SafetyCardStatusType.Counter : SafetyCardStatusType.NoCounter);
+					safetyArea[1] = (counter ? SafetyCardStatusType.CounterUsed : SafetyCardStatusType.NomalUsed);
 					break;
 				case CardType.PunctureProof:
-					safetyArea[2] = (counter ? SafetyCardStatusType.Counter : SafetyCardStatusType.NoCounter);
+					safetyArea[2] = (counter ? SafetyCardStatusType.CounterUsed : SafetyCardStatusType.NomalUsed);
 					break;
 				case CardType.RightOfWay:
-					safetyArea[3] = (counter ? SafetyCardStatusType.Counter : SafetyCardStatusType.NoCounter);
+					safetyArea[3] = (counter ? SafetyCardStatusType.CounterUsed : SafetyCardStatusType.NomalUsed);
 					break;
 				default:
 					break;
