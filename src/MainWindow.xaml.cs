@@ -370,12 +370,9 @@ namespace NMille
 			this.movingCard = this.drawPile.SeekCard(0);
 
 			// 移動するカードの下にあるカードを表示しておく
-			if (this.drawPile.CardCount > count + 1)
+			for (int i = 0; i < count && i + 2 < this.drawPile.CardCount; i++)
 			{
-				for (int i = 0; i < count; i++)
-				{
-					this.drawPile.SeekCard(i + 2).Visibility = Visibility.Visible;
-				}
+				this.drawPile.SeekCard(i + 2).Visibility = Visibility.Visible;
 			}
 
 			// アニメーションを開始する
@@ -474,8 +471,8 @@ namespace NMille
 			CardType cardType = this.movingCard.CardType;
 			this.movingCard = null;
 
-			// 特殊カードの場合は、ターンを変えずに続ける
-			if ((cardType == CardType.DrivingAce) || (cardType == CardType.ExtraTank) || (cardType == CardType.PunctureProof) || (cardType == CardType.RightOfWay))
+			// 特殊カードの場合は、手札が残っていればターンを変えずに続ける
+			if (((cardType == CardType.DrivingAce) || (cardType == CardType.ExtraTank) || (cardType == CardType.PunctureProof) || (cardType == CardType.RightOfWay)) && this.playerList[currentPlayerIndex].IsDiscardable)
 			{
 				MainLoop();
 			}
