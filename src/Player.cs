@@ -193,6 +193,7 @@ namespace NMille
 				safetyArea[i] = SafetyCardStatusType.NotUsed;
 			}
 			myTurn = false;
+			counterTarget = null;
 			extension = false;
 			delayedAction = false;
 			distance = 0;
@@ -633,13 +634,16 @@ namespace NMille
 				Card card = drawPile.GetCard();
 
 				// Uses the same slot order as CreateDrawCardAnimation; if the pile holds fewer
-				// cards than there are empty slots, GetCard may return null here.
-				card.SetAppearance(playerField.GetCardSlotPos(index[index.Length - drawCount - 1]), 500, 1.0, 0.0);
-				if (userPlayer)
+				// cards than there are empty slots, GetCard returns null and the slot stays empty.
+				if (card != null)
 				{
-					card.Open();
+					card.SetAppearance(playerField.GetCardSlotPos(index[index.Length - drawCount - 1]), 500, 1.0, 0.0);
+					if (userPlayer)
+					{
+						card.Open();
+					}
+					SetCard(card, index[index.Length - drawCount - 1]);
 				}
-				SetCard(card, index[index.Length - drawCount - 1]);
 			}
 			// Drawing ends the chance to answer the last hazard with a safety out of turn.
 			counterTarget = null;
