@@ -91,11 +91,10 @@ namespace NMille
             for(int i = 0; i < 10; i++)
             {
                 Card card = new Card(CardType.Distance50, (DrawingBrush)this.FindResource("drawingBrushDistance50"));
-                // The upper bound of Next is exclusive, so index ranges from 0 to Count-1. For
-                // Count-1 the card is appended rather than inserted, so a new card can land at the
-                // end but never just before the last card.
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                // The upper bound of Next is exclusive, so index ranges from 0 to Count. For Count
+                // the card is appended, so a new card can land in any position, the end included.
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -107,8 +106,8 @@ namespace NMille
             for (int i = 0; i < 10; i++)
             {
                 Card card = new Card(CardType.Distance75, (DrawingBrush)this.FindResource("drawingBrushDistance75"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -120,8 +119,8 @@ namespace NMille
             for (int i = 0; i < 12; i++)
             {
                 Card card = new Card(CardType.Distance100, (DrawingBrush)this.FindResource("drawingBrushDistance100"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -133,8 +132,8 @@ namespace NMille
             for (int i = 0; i < 4; i++)
             {
                 Card card = new Card(CardType.Distance200, (DrawingBrush)this.FindResource("drawingBrushDistance200"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -146,8 +145,8 @@ namespace NMille
             for (int i = 0; i < 3; i++)
             {
                 Card card = new Card(CardType.Accident, (DrawingBrush)this.FindResource("drawingBrushAccident"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -159,8 +158,8 @@ namespace NMille
             for (int i = 0; i < 3; i++)
             {
                 Card card = new Card(CardType.OutOfGas, (DrawingBrush)this.FindResource("drawingBrushOutOfGas"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -172,8 +171,8 @@ namespace NMille
             for (int i = 0; i < 3; i++)
             {
                 Card card = new Card(CardType.FlatTire, (DrawingBrush)this.FindResource("drawingBrushFlatTire"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -185,8 +184,8 @@ namespace NMille
             for (int i = 0; i < 4; i++)
             {
                 Card card = new Card(CardType.SpeedLimit, (DrawingBrush)this.FindResource("drawingBrushSpeedLimit"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -198,8 +197,8 @@ namespace NMille
             for (int i = 0; i < 5; i++)
             {
                 Card card = new Card(CardType.Stop, (DrawingBrush)this.FindResource("drawingBrushStop"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -211,8 +210,8 @@ namespace NMille
             for (int i = 0; i < 6; i++)
             {
                 Card card = new Card(CardType.Repairs, (DrawingBrush)this.FindResource("drawingBrushRepairs"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -224,8 +223,8 @@ namespace NMille
             for (int i = 0; i < 6; i++)
             {
                 Card card = new Card(CardType.Gasoline, (DrawingBrush)this.FindResource("drawingBrushGasoline"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -237,8 +236,8 @@ namespace NMille
             for (int i = 0; i < 6; i++)
             {
                 Card card = new Card(CardType.SpareTire, (DrawingBrush)this.FindResource("drawingBrushSpareTire"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -250,8 +249,8 @@ namespace NMille
             for (int i = 0; i < 6; i++)
             {
                 Card card = new Card(CardType.EndOfLimit, (DrawingBrush)this.FindResource("drawingBrushEndOfLimit"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -263,8 +262,8 @@ namespace NMille
             for (int i = 0; i < 14; i++)
             {
                 Card card = new Card(CardType.Roll, (DrawingBrush)this.FindResource("drawingBrushRoll"));
-                int index = rand.Next(0, cardList.Count);
-                if (index == cardList.Count - 1)
+                int index = rand.Next(0, cardList.Count + 1);
+                if (index == cardList.Count)
                 {
                     cardList.Add(card);
                 }
@@ -276,8 +275,8 @@ namespace NMille
             // The four safety cards are single copies, placed last into the 102 cards already in
             // the list.
             Card drivingAceCard = new Card(CardType.DrivingAce, (DrawingBrush)this.FindResource("drawingBrushDrivingAce"));
-            int drivingAceIndex = rand.Next(0, cardList.Count);
-            if (drivingAceIndex == cardList.Count - 1)
+            int drivingAceIndex = rand.Next(0, cardList.Count + 1);
+            if (drivingAceIndex == cardList.Count)
             {
                 cardList.Add(drivingAceCard);
             }
@@ -286,8 +285,8 @@ namespace NMille
                 cardList.Insert(drivingAceIndex, drivingAceCard);
             }
             Card extraTankCard = new Card(CardType.ExtraTank, (DrawingBrush)this.FindResource("drawingBrushExtraTank"));
-            int extraTankIndex = rand.Next(0, cardList.Count);
-            if (extraTankIndex == cardList.Count - 1)
+            int extraTankIndex = rand.Next(0, cardList.Count + 1);
+            if (extraTankIndex == cardList.Count)
             {
                 cardList.Add(extraTankCard);
             }
@@ -296,8 +295,8 @@ namespace NMille
                 cardList.Insert(extraTankIndex, extraTankCard);
             }
             Card punctureProofCard = new Card(CardType.PunctureProof, (DrawingBrush)this.FindResource("drawingBrushPunctureProof"));
-            int punctureProofIndex = rand.Next(0, cardList.Count);
-            if (punctureProofIndex == cardList.Count - 1)
+            int punctureProofIndex = rand.Next(0, cardList.Count + 1);
+            if (punctureProofIndex == cardList.Count)
             {
                 cardList.Add(punctureProofCard);
             }
@@ -306,8 +305,8 @@ namespace NMille
                 cardList.Insert(punctureProofIndex, punctureProofCard);
             }
             Card rightOfWayCard = new Card(CardType.RightOfWay, (DrawingBrush)this.FindResource("drawingBrushRightOfWay"));
-            int rightOfWayIndex = rand.Next(0, cardList.Count);
-            if (rightOfWayIndex == cardList.Count - 1)
+            int rightOfWayIndex = rand.Next(0, cardList.Count + 1);
+            if (rightOfWayIndex == cardList.Count)
             {
                 cardList.Add(rightOfWayCard);
             }
