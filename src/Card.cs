@@ -44,10 +44,10 @@ namespace NMille
             Canvas canvasCardRoot = (Canvas)Template.FindName("canvasCardRoot", this);
             // The handler is attached to the whole card root, so clicking either side raises
             // Clicked.
-            canvasCardRoot.MouseUp += new MouseButtonEventHandler(rectReverseSide_MouseUp);
+            canvasCardRoot.MouseUp += new MouseButtonEventHandler(canvasCardRoot_MouseUp);
         }
 
-        private void rectReverseSide_MouseUp(object sender, MouseButtonEventArgs e)
+        private void canvasCardRoot_MouseUp(object sender, MouseButtonEventArgs e)
         {
             if (Clicked != null)
             {

@@ -27,9 +27,9 @@ namespace NMille
             buttonUse.Visibility = use ? Visibility.Visible : Visibility.Collapsed;
             buttonUse.Click += new RoutedEventHandler(buttonUse_Click);
 
-            Button buttonDisCard = (Button)Template.FindName("buttonDiscard", this);
-            buttonDisCard.Visibility = discard ? Visibility.Visible : Visibility.Collapsed;
-            buttonDisCard.Click += new RoutedEventHandler(buttonDiscard_Click);
+            Button buttonDiscard = (Button)Template.FindName("buttonDiscard", this);
+            buttonDiscard.Visibility = discard ? Visibility.Visible : Visibility.Collapsed;
+            buttonDiscard.Click += new RoutedEventHandler(buttonDiscard_Click);
 
             Button buttonCancel = (Button)Template.FindName("buttonCancel", this);
             buttonCancel.Click += new RoutedEventHandler(buttonCancel_Click);
@@ -50,10 +50,10 @@ namespace NMille
                 buttonUse.Visibility = use ? Visibility.Visible : Visibility.Collapsed;
             }
 
-            Button buttonDisCard = (Button)Template.FindName("buttonDiscard", this);
-            if (buttonDisCard != null)
+            Button buttonDiscard = (Button)Template.FindName("buttonDiscard", this);
+            if (buttonDiscard != null)
             {
-                buttonDisCard.Visibility = discard ? Visibility.Visible : Visibility.Collapsed;
+                buttonDiscard.Visibility = discard ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
