@@ -609,7 +609,7 @@ namespace NMille
 					// Slots are filled from the highest empty index downward, so the first card
 					// drawn lands nearest the filled part of the hand; SetAppearanceForDrawCard
 					// must use the same order so the final layout matches the animation.
-					Point movePos = playerField.GetCardSlotPos(index[index.Count() - drawCount - 1]);
+					Point movePos = playerField.GetCardSlotPos(index[index.Length - drawCount - 1]);
 					TimeSpan startTime;
 
 					// Each card starts 100 ms after the previous one, so three draws begin at 0,
@@ -724,8 +724,8 @@ namespace NMille
 		protected Storyboard CreateUseCardAnimation(Card card, bool userPlayer)
 		{
 			Storyboard storyboard = new Storyboard();
-			int cardPos = GetCardIndex(card);
-			Point movePos = playerField.GetCardSlotPos(cardPos);
+			int useCardIndex = GetCardIndex(card);
+			Point movePos = playerField.GetCardSlotPos(useCardIndex);
 			int zIndex = 0;
 			double scale = 1.0;
 			double angle = 0.0;
@@ -949,9 +949,9 @@ namespace NMille
 			int[] index = GetEmptyCardSlotIndex();
 			int movingCardIndex = (index.Length == 0 ? 0 : index.Last() + 1);
 
-			if (cardPos > movingCardIndex)
+			if (useCardIndex > movingCardIndex)
 			{
-				for (int i = movingCardIndex; i < cardPos; i++)
+				for (int i = movingCardIndex; i < useCardIndex; i++)
 				{
 					TimeSpan movingEnd;
 					// The hand closes its gap only after the played card has arrived.
@@ -964,7 +964,7 @@ namespace NMille
 		protected Storyboard SetAppearanceForUseCard(Card card, bool userPlayer)
 		{
 			Storyboard storyboard = null;
-			int discardCardIndex = GetCardIndex(card);
+			int useCardIndex = GetCardIndex(card);
 			int[] index = GetEmptyCardSlotIndex();
 			int movingCardIndex = (index.Length == 0 ? 0 : index.Last() + 1);
 			Player nextPlayer = GetNextPlayer();
@@ -1103,9 +1103,9 @@ namespace NMille
 						{
 							// The hazard card is taken out of the battle area and placed under the
 							// safety, so the battle area top is again whatever lay beneath it.
-							Card acc = battleArea[battleArea.Count - 1];
-							acc.SetAppearance(playerField.GetSafetyAreaPos(card.CardType, counter), 500, 0.8, (counter ? 270 : 0));
-							battleArea.Remove(acc);
+							Card accident = battleArea[battleArea.Count - 1];
+							accident.SetAppearance(playerField.GetSafetyAreaPos(card.CardType, counter), 500, 0.8, (counter ? 270 : 0));
+							battleArea.Remove(accident);
 						}
 						eachSafety += 100;
 						handScore += 100;
@@ -1294,11 +1294,11 @@ namespace NMille
 
 			// The slot is cleared before the shift so the loop below only moves cards that remain
 			// in the hand.
-			SetCard(null, discardCardIndex);
+			SetCard(null, useCardIndex);
 
-			if (discardCardIndex > movingCardIndex)
+			if (useCardIndex > movingCardIndex)
 			{
-				for (int i = discardCardIndex - 1; i >= movingCardIndex; i--)
+				for (int i = useCardIndex - 1; i >= movingCardIndex; i--)
 				{
 					cardSlot[i].SetAppearance(playerField.GetCardSlotPos(i + 1), 500, 1.0, 0);
 					SetCard(cardSlot[i], i + 1);
