@@ -163,9 +163,6 @@ namespace NMille {
 		/// <param name="drawPile"></param>
 		/// <returns></returns>
 		private int EvaluateUseCard(Card card, DrawPile drawPile) {
-			// The result is discarded here.
-			GetNextPlayer();
-
 			switch (card.CardType) {
 			case CardType.Distance25:
 				return 25;
