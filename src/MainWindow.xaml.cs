@@ -575,7 +575,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Center;
 				textBlock.Foreground = Brushes.Yellow;
 				textBlock.Text = player.PlayerName;
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)0);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -587,7 +587,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.Distance.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)20);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -597,7 +597,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.EachSafety.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)40);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -607,7 +607,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.All4Safeties.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)60);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -617,7 +617,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.CoupFourre.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)80);
 				this.canvasEachScore.Children.Add(textBlock);
 				
@@ -627,7 +627,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.TripCompleted.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)120);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -637,8 +637,8 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.DelayedAction.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
-				textBlock.SetValue(Canvas.TopProperty, (double)(CardHeight));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
+				textBlock.SetValue(Canvas.TopProperty, (double)140);
 				this.canvasEachScore.Children.Add(textBlock);
 
 				textBlock= new TextBlock();
@@ -647,7 +647,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.SafeTrip.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)160);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -657,7 +657,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.ExtensionScore.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)180);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -667,7 +667,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.Shutout.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)200);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -677,7 +677,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.HandScore.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)240);
 				this.canvasEachScore.Children.Add(textBlock);
 
@@ -687,7 +687,7 @@ namespace NMille
 				textBlock.TextAlignment = TextAlignment.Right;
 				textBlock.Foreground = Brushes.White;
 				textBlock.Text = player.TotalScore.ToString("#,###,###,##0");
-				textBlock.SetValue(Canvas.LeftProperty, (double)(baseX + 20));
+				textBlock.SetValue(Canvas.LeftProperty, baseX + 20);
 				textBlock.SetValue(Canvas.TopProperty, (double)290);
 				this.canvasEachScore.Children.Add(textBlock);
 				
@@ -726,7 +726,7 @@ namespace NMille
 							objectToShow = canvasGameWinner3;
 							break;
 						}
-						objectToShow.SetValue(Canvas.LeftProperty, 170 + (double)(100 * i + eachWidth * (i + 1)));
+						objectToShow.SetValue(Canvas.LeftProperty, 170 + (100 * i + eachWidth * (i + 1)));
 						objectToShow.Visibility = Visibility.Visible;
 					}
 				}
@@ -795,7 +795,7 @@ namespace NMille
 		private void buttonExtension_Click(object sender, RoutedEventArgs e)
 		{
 			// The Yes and No buttons share this handler; only the Yes button turns extension on.
-			this.extension = ((sender == this.buttonExtensionYes) ? true : false);
+			this.extension = (sender == this.buttonExtensionYes);
 
 			// 延長ダイアログを消す
 			Storyboard storyboard = (Storyboard)this.FindResource("storyboardHideExtensionDialog");
